@@ -9,7 +9,6 @@ namespace KGnTmarcServer
     using System.ServiceModel;
     using System.ServiceModel.Description;
     using System.Threading;
-    using System.Xml;
     using KGnTmarcBD.ServiceReference;
 
     /// <summary>
@@ -23,11 +22,6 @@ namespace KGnTmarcServer
         }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
-        {
-            return new DataContractSerializer(type, name, ns, knownTypes.Concat(new Type[] { typeof(object[]) }));
-        }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new Type[] { typeof(object[]) }));
         }
