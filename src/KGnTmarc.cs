@@ -49,15 +49,10 @@ namespace KGnTmarcBD
                 }
                 return obj3;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception2)
             {
-                this.InicializaServer();
-                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj4 == null)
-                {
-                    return DBNull.Value;
-                }
-                return obj4;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(exception2.GetType().FullName + this.Message);
             }
             catch (Exception exception3)
             {
@@ -367,7 +362,7 @@ namespace KGnTmarcBD
         }
 
         /// <summary>
-        /// Both retry paths cast the input again and reuse the same call; an invalid cast is
+        /// The retry path casts the input again and reuses the same call; an invalid cast is
         /// wrapped by the last handler as a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
@@ -376,9 +371,6 @@ namespace KGnTmarcBD
             int num;
             object[] objArray2;
             int num2;
-            object[] objArray3;
-            object[] objArray4;
-            int num3;
             try
             {
                 objArray = (object[])pDataIN;
@@ -398,13 +390,10 @@ namespace KGnTmarcBD
                 pDataOUT = objArray2;
                 return num2;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception2)
             {
-                this.InicializaServer();
-                objArray3 = (object[])pDataIN;
-                num3 = this.com.EjecutarSQL(objArray3, out objArray4, out pStError);
-                pDataOUT = objArray4;
-                return num3;
+                // The server may have run the statement already, so it is not run again.
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -483,12 +472,12 @@ namespace KGnTmarcBD
         /// </summary>
         private void InicializaServer()
         {
-            // Replaces the channel without closing the previous one, so the old faulted proxy is
-            // simply dropped.
+            // Replaces the channel; Set_Appserver aborts the previous one.
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            // A login result of 1 is taken as failure and surfaces the service's error text; the
-            // retry that follows in the caller never runs in that case.
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            // A login result of 1, or the boxed 0 that ProgramLogin gives out when the server can't be
+            // reached, is taken as failure and surfaces the error text; the retry that follows in
+            // the caller never runs in that case.
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1 || this.g_data_out is int)
             {
                 throw new COMException(this.g_Txterror);
             }
@@ -546,6 +535,11 @@ namespace KGnTmarcBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            // A channel from an earlier call is released before it is replaced.
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             ServiceWrapper<IKGnTmarcWCF> wrapper = new ServiceWrapper<IKGnTmarcWCF>(valueA, valueB);
             this.com = wrapper.Channel;
         }

@@ -1,7 +1,10 @@
 namespace KGnTmarcBD.Tests
 {
     using System;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
+    using System.Threading.Tasks;
     using Xunit;
 
     /// <summary>
@@ -171,6 +174,35 @@ namespace KGnTmarcBD.Tests
                 Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => sinReintento.ActualizarSalidas("PROG1")).Message);
             }
             sinReintento.Dispose();
+        }
+
+        [Fact]
+        public async Task Tras_agotar_el_tiempo_no_reenvia_EjecutarSQL_ni_AS_ApplyUpdates()
+        {
+            KGnTmarc sql = this.Conectar("ana");
+            KGnTmarc cambios = this.Conectar("ana");
+            foreach (KGnTmarc cliente in new KGnTmarc[] { sql, cambios })
+            {
+                ((IContextChannel)typeof(KGnTmarc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            }
+            // The stopped server holds the requests it was sent until after each call has timed out.
+            this.servidor.Senal("STOP");
+            Task reanudar = Task.Delay(TimeSpan.FromSeconds(4)).ContinueWith(t => this.servidor.Senal("CONT"));
+            try
+            {
+                object salida;
+                string error;
+                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "DELETE FROM x" }, out salida, out error)).Message);
+                int errores;
+                object datosDueno = null;
+                Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => cambios.AS_ApplyUpdates("dsp", new object[] { "fila" }, 0, out errores, ref datosDueno)).Message);
+            }
+            finally
+            {
+                await reanudar;
+                // Mono's server is left waiting on the timed-out sessions, so it starts afresh.
+                this.servidor.Reiniciar();
+            }
         }
     }
 }

@@ -39,6 +39,14 @@ namespace KGnTmarcBD.Tests
             this.Iniciar();
         }
 
+        /// <summary>
+        /// Sends the server a signal, such as STOP to hold its answers and CONT to let them go.
+        /// </summary>
+        public void Senal(string senal)
+        {
+            Process.Start("kill", "-" + senal + " " + this.proceso.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             this.proceso.Kill();
