@@ -44,7 +44,7 @@ namespace KGnTmarcBD.Tests
         /// </summary>
         public void Senal(string senal)
         {
-            Process.Start("kill", "-" + senal + " " + this.proceso.Id).WaitForExit();
+            Process.Start("sh", new string[] { "-c", "kill -" + senal + " " + this.proceso.Id }).WaitForExit();
         }
 
         public void Dispose()
