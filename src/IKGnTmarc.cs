@@ -12,7 +12,7 @@ namespace KGnTmarcBD
     {
         void ActualizarSalidas(string pStCodProg);
         void AsignaEmpresa(object pDataIN);
-        System.DateTime BuscarFechaServidor();
+        DateTime BuscarFechaServidor();
         void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
         /// <summary>
         /// Arrays arrive as untyped objects from COM and are cast to object arrays inside the

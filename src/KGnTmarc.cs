@@ -292,7 +292,7 @@ namespace KGnTmarcBD
             }
         }
 
-        public System.DateTime BuscarFechaServidor()
+        public DateTime BuscarFechaServidor()
         {
             try
             {
@@ -350,7 +350,7 @@ namespace KGnTmarcBD
             {
                 IClientChannel channel = (IClientChannel)this.com;
                 // Close on a faulted channel throws, so a faulted one is aborted instead.
-                if (channel.State != System.ServiceModel.CommunicationState.Faulted)
+                if (channel.State != CommunicationState.Faulted)
                 {
                     channel.Close();
                 }

@@ -42,7 +42,7 @@ namespace KGnTmarcBD.ServiceReference
         [OperationContract(Action="http://kactus/IKGnTmarcWCF/AsignaEmpresa", ReplyAction="http://kactus/IKGnTmarcWCF/AsignaEmpresaResponse"), ServiceKnownType(typeof(object[]))]
         void AsignaEmpresa(object[] pDataIN);
         [OperationContract(Action="http://kactus/IKGnTmarcWCF/BuscarFechaServidor", ReplyAction="http://kactus/IKGnTmarcWCF/BuscarFechaServidorResponse")]
-        System.DateTime BuscarFechaServidor();
+        DateTime BuscarFechaServidor();
         [OperationContract(Action="http://kactus/IKGnTmarcWCF/BuscarPathProgramaArreglo", ReplyAction="http://kactus/IKGnTmarcWCF/BuscarPathProgramaArregloResponse"), ServiceKnownType(typeof(object[]))]
         void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT);
         [ServiceKnownType(typeof(object[])), OperationContract(Action="http://kactus/IKGnTmarcWCF/EjecutarSQL", ReplyAction="http://kactus/IKGnTmarcWCF/EjecutarSQLResponse")]
