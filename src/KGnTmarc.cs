@@ -26,14 +26,14 @@ namespace KGnTmarcBD
         {
             try
             {
-                object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply is turned into DBNull so the COM caller receives an empty variant
                 // it can test rather than a null reference.
-                if (obj2 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -42,12 +42,12 @@ namespace KGnTmarcBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj3;
+                return result;
             }
             catch (TimeoutException exception2)
             {
@@ -201,16 +201,16 @@ namespace KGnTmarcBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
-                return obj3;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
-                return obj4;
+                return result;
             }
             catch (Exception exception)
             {
@@ -370,7 +370,6 @@ namespace KGnTmarcBD
             object[] objArray;
             int num;
             object[] objArray2;
-            int num2;
             try
             {
                 objArray = (object[])pDataIN;
@@ -386,9 +385,9 @@ namespace KGnTmarcBD
             {
                 this.InicializaServer();
                 objArray = (object[])pDataIN;
-                num2 = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
+                num = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
                 pDataOUT = objArray2;
-                return num2;
+                return num;
             }
             catch (TimeoutException exception2)
             {
@@ -444,8 +443,7 @@ namespace KGnTmarcBD
             try
             {
                 object[] objArray = (object[])pDataIN;
-                int num = this.com.GenerarRMT(objArray);
-                return num;
+                return this.com.GenerarRMT(objArray);
             }
             catch (FaultException exception)
             {
