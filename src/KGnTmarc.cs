@@ -71,8 +71,7 @@ namespace KGnTmarcBD
             }
             else
             {
-                objArray = new object[1];
-                objArray[0] = "";
+                objArray = new object[] { "" };
             }
             try
             {
@@ -406,8 +405,7 @@ namespace KGnTmarcBD
             // Same DBNull-to-single-empty-string substitution as AS_DataRequest.
             if (pDataIN is DBNull)
             {
-                objArray = new object[1];
-                objArray[0] = "";
+                objArray = new object[] { "" };
             }
             else
             {
