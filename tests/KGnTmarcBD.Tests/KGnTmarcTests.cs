@@ -8,7 +8,7 @@ namespace KGnTmarcBD.Tests
     using Xunit;
 
     /// <summary>
-    /// Each job through KGnTmarc as a COM client calls it, against the stand-in server.
+    /// Each operation through KGnTmarc as a COM client calls it, against the stand-in server.
     /// </summary>
     [Collection("Servidor")]
     public class KGnTmarcTests
