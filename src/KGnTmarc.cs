@@ -361,7 +361,7 @@ namespace KGnTmarcBD
         }
 
         /// <summary>
-        /// The retry path casts the input again and reuses the same call; an invalid cast is
+        /// The retry path casts the input again for the new channel; a failed first cast is
         /// wrapped by the last handler as a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
